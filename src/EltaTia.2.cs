@@ -167,12 +167,12 @@ namespace EltaTia
     /// loads it only when the new plugin is present, and its Awake only logs the mapping.
     /// </summary>
     [BepInPlugin("ralsanix.gutterarmory", "Drabelias Armory (weapon assets), legacy id", "0.13.0")]
-    [BepInDependency("com.melsatix.drabeliasarmory.assets", BepInDependency.DependencyFlags.HardDependency)]
+    [BepInDependency(AssetsPlugin.Guid, BepInDependency.DependencyFlags.HardDependency)]
     public class LegacyGuidShim : BaseUnityPlugin
     {
         private void Awake()
         {
-            Logger.LogInfo("legacy GUID ralsanix.gutterarmory -> com.melsatix.drabeliasarmory.assets (" + Info.Location + ")");
+            Logger.LogInfo("legacy GUID ralsanix.gutterarmory -> " + AssetsPlugin.Guid + " (" + Info.Location + ")");
         }
     }
 
@@ -201,8 +201,8 @@ namespace EltaTia
         public string BarStation;
         public int BarStationLevel;
         public int BarAmount;
-        public (string, int)[] BarRecipe;
-        public (string, int)[][] AltRecipes;
+        public (string Item, int Amount)[] BarRecipe;
+        public (string Item, int Amount)[][] AltRecipes;
         public string Lore;
     }
 
@@ -376,7 +376,7 @@ namespace EltaTia
         public int PerLevel;
         public string Fallback;
 
-        public Req(string item, int amount, int perLevel, string fallback)
+        public Req(string item, int amount, int perLevel, string fallback = null)
         {
             Item = item;
             Amount = amount;
