@@ -175,7 +175,7 @@ public class JobTests
     public void Job12_CraftingPanelHasSixSlots()
     {
         string output = Game.Run("craft GA_Armor_Serpent_Helmet");
-        Assert.Equal(6, InventoryGui.instance.m_recipeRequirementList.Length);
+        Assert.Equal(6, output.Split('\n').Count(l => l.StartsWith("slot ")));
         Assert.Contains("slot res_3: shown at (180.00, 0.00, 0.00) scale 1, icon LeatherScraps_icon, amount 4", output);
         Assert.Contains("slot res_3 GA5: hidden", output);
     }
