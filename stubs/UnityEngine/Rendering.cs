@@ -95,12 +95,10 @@ namespace UnityEngine
         public void SetTexture(string p, Texture t) => textures[p] = t;
         public Texture GetTexture(string p) => textures.TryGetValue(p, out var t) ? t : null;
         public void SetFloat(string p, float v) => floats[p] = v;
-        public float GetFloat(string p) => floats.TryGetValue(p, out var v) ? v : 0f;
         public void SetColor(string p, Color c) => colors[p] = c;
         public Color GetColor(string p) => colors.TryGetValue(p, out var c) ? c : Color.white;
         public void EnableKeyword(string k) => keywords.Add(k);
         public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
