@@ -104,15 +104,22 @@ public static class Host
         else global::Console.instance.TryRunCommand(line);
     }
 
-    static void Craft(string item, TextWriter o)
+    /// <summary>Shows a recipe (or none) in the crafting panel on a new frame, the panel made
+    /// and awake once.</summary>
+    public static InventoryGui Open(Recipe recipe)
     {
-        var recipe = ItemManager.Instance.Recipes.Select(r => r.Recipe).FirstOrDefault(r => r.m_item && r.m_item.name == item);
-        if (!recipe) { o.WriteLine("no recipe makes " + item); return; }
         panel ??= VanillaContent.CraftingPanel();
         Time.frameCount++;
         panel.m_selectedRecipe = recipe;
         panel.UpdateRecipe(null, 0.02f);
-        foreach (var slot in panel.m_recipeRequirementList)
+        return panel;
+    }
+
+    static void Craft(string item, TextWriter o)
+    {
+        var recipe = ItemManager.Instance.Recipes.Select(r => r.Recipe).FirstOrDefault(r => r.m_item && r.m_item.name == item);
+        if (!recipe) { o.WriteLine("no recipe makes " + item); return; }
+        foreach (var slot in Open(recipe).m_recipeRequirementList)
             o.WriteLine($"slot {slot.name}: {(slot.activeSelf ? "shown" : "hidden")} at {slot.transform.localPosition} scale {slot.transform.localScale.x:0.##}, "
                 + $"icon {slot.transform.Find("res_icon").GetComponent<Image>().sprite?.name}, amount {slot.transform.Find("res_amount").GetComponent<Text>().text}");
     }

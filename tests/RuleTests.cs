@@ -140,17 +140,13 @@ public class RuleTests
     [Fact]
     public void CraftingPanel_SpreadsAndScalesPastFourAndLeavesAnUnknownLayout()
     {
-        Game.Run("craft GA_Bar_Brass");
-        var gui = InventoryGui.instance;
-        var slots = gui.m_recipeRequirementList;
+        var slots = Host.Open(null).m_recipeRequirementList;
         string[] items = { "Copper", "Tin", "Coal", "Silver", "Iron", "Bronze" };
         void Show(int n)
         {
             var r = ScriptableObject.CreateInstance<Recipe>();
             r.m_resources = items.Take(n).Select(x => new Piece.Requirement { m_resItem = Game.Prefab<ItemDrop>(x) }).ToArray();
-            Time.frameCount++;
-            gui.m_selectedRecipe = n == 0 ? null : r;
-            gui.UpdateRecipe(null, 0f);
+            Host.Open(n == 0 ? null : r);
         }
         Show(6);
         Assert.Equal(new[] { 0f, 36f, 72f, 108f, 144f, 180f }, slots.Select(s => s.transform.localPosition.x), new Near());
@@ -171,7 +167,6 @@ public class RuleTests
         var other = root.AddComponent<InventoryGui>();
         other.m_recipeRequirementList = plain;
         root.SetActive(true);
-        InventoryGui.instance = gui;
         Assert.Equal(plain, other.m_recipeRequirementList);
         Assert.Contains("requirement slot layout not as expected, left vanilla", Game.Log);
     }
