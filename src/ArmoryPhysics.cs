@@ -201,12 +201,15 @@ namespace EltaTia
         internal static readonly List<string> Report = new List<string>();
 
         /// <summary>
-        /// These field refs read the private animator and character fields directly on each call.
+        /// These field refs read the private animator, character and current attack fields directly
+        /// on each call.
         /// </summary>
         private static readonly AccessTools.FieldRef<CharacterAnimEvent, Animator> AnimRef =
             AccessTools.FieldRefAccess<CharacterAnimEvent, Animator>("m_animator");
         private static readonly AccessTools.FieldRef<CharacterAnimEvent, Character> CharRef =
             AccessTools.FieldRefAccess<CharacterAnimEvent, Character>("m_character");
+        private static readonly AccessTools.FieldRef<Humanoid, Attack> AttackRef =
+            AccessTools.FieldRefAccess<Humanoid, Attack>("m_currentAttack");
 
         /// <summary>
         /// Runs after Attack.Start to apply the speed factor from the first frame of a melee
@@ -255,9 +258,9 @@ namespace EltaTia
                 try
                 {
                     Humanoid h = CharRef.Invoke(__instance) as Humanoid;
-                    // Non-humanoid characters, and humanoids not currently attacking, are left at
-                    // the game's speed.
-                    if (h == null || !h.InAttack()) return;
+                    // Non-humanoid characters, humanoids not currently attacking, and non-melee
+                    // attacks are left at the game's speed.
+                    if (h == null || !h.InAttack() || !Melee(AttackRef.Invoke(h))) return;
                     float s = SpeedOf(h.GetCurrentWeapon());
                     if (s == 1f) return;
                     Animator an = AnimRef.Invoke(__instance);

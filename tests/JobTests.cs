@@ -194,6 +194,11 @@ public class JobTests
         Assert.Equal(1f / 1.5f, animator.speed, 3);
         anim.Speed(1.2f);
         Assert.Equal(1.2f / 1.5f, animator.speed, 3);
+        player.m_currentAttack = null;
+        var thrown = new Attack { m_attackType = Attack.AttackType.Projectile, m_attackAnimation = "throw" };
+        Assert.True(thrown.Start(player, null, null, anim, null, weapon));
+        anim.Speed(1.2f);
+        Assert.Equal(1.2f, animator.speed);                       // not a melee attack
     }
 
     [Fact]
