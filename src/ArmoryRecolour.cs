@@ -4,8 +4,8 @@
  * red, green and blue of the result. The other is a mask: its red channel gives a 1-based part id
  * per pixel. Load reads the source pixels once per key. Make maps each part id to the material at
  * that position in the caller's list, shades it with that material's Pal recipe, and hands the
- * pixels to Tex for upload. Finished texture sets are cached by key plus material list, and on
- * first use of the class the static constructor runs ApplyJob12, which rewrites entries of the
+ * pixels to Tex for upload. Finished texture sets are cached by key plus material list, and
+ * before the weapons are added ApplyOverrides runs ApplyJob12, which rewrites entries of the
  * VariantMats arrays by part name and records the outcome in Job12Log.
  */
 using System;
@@ -254,8 +254,8 @@ namespace EltaTia
         /// </summary>
         internal static int Job12Changed;
         /// <summary>
-        /// Collects per-variant notes, a final summary line and any exception message from the
-        /// static constructor.
+        /// Collects per-variant notes, a final summary line and any exception message from
+        /// ApplyOverrides.
         /// </summary>
         internal static readonly List<string> Job12Log = new List<string>();
 
@@ -270,10 +270,10 @@ namespace EltaTia
         };
 
         /// <summary>
-        /// Runs once, before the first use of any member of the class, so the overrides are applied
-        /// before Make or the dictionaries are read.
+        /// Runs once when AddAll starts, after other code has filled the dictionaries and before any
+        /// weapon is added, so the overrides are applied before Make or the dictionaries are read.
         /// </summary>
-        static ArmoryRecolour()
+        internal static void ApplyOverrides()
         {
             try
             {
@@ -281,8 +281,8 @@ namespace EltaTia
             }
             catch (Exception ex)
             {
-                // The exception is recorded instead of rethrown; a throwing static constructor
-                // would make every later use of the class fail with TypeInitializationException.
+                // The exception is recorded instead of rethrown, so the items are still added
+                // without the overrides.
                 Job12Log.Add("job 12 overrides failed: " + ex.Message);
             }
         }

@@ -231,6 +231,7 @@ namespace EltaTia
             // Unsubscribing first keeps a later repeat of the event from registering every item
             // twice.
             PrefabManager.OnVanillaPrefabsAvailable -= AddAll;
+            ArmoryRecolour.ApplyOverrides();
             foreach (var l in ArmoryRecolour.Job12Log) Log.LogInfo(l);
             // Counters count only items whose Add method returned true; skipped and failed items
             // are not counted.

@@ -24,6 +24,8 @@ static class Game
         System.Console.SetOut(tee);
         Host.Start(Dir);
         PrefabManager.OnVanillaPrefabsAvailable += () => Weapon = AddWeapon();
+        ArmoryRecolour.MaskParts["GreatAxe"] = new[] { "head", "tips", "spikes" };
+        ArmoryRecolour.VariantMats["GA_GreatAxe_iron"] = new[] { "iron", "bronze", "wood" };
         Host.LoadGame();
     }
 

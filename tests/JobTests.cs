@@ -132,6 +132,7 @@ public class JobTests
         Assert.Equal(0.8f * 2.25f, item.Shared.m_weight, 3);
         Assert.Equal(1f / 1.5f, ArmoryPhysics.SpeedById[id], 3);
         Assert.Equal("Bronze", RecipeOf("Recipe_" + id).m_resources.Single().m_resItem.name);
+        Assert.Equal(new[] { "iron", "iron", "iron" }, ArmoryRecolour.VariantMats["GA_GreatAxe_iron"]);   // set before the load
     }
 
     [Fact]
