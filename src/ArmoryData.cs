@@ -572,10 +572,10 @@ namespace EltaTia
         /// every entry with the same Key from Weapons and NewWeapons, and it appears after them in
         /// the result rather than in their place.
         /// </summary>
-        public static readonly WeaponDef[] NewWeapons8 = new WeaponDef[0];
+        public static readonly WeaponDef[] WeaponOverrides = new WeaponDef[0];
         /// <summary>
         /// The first block of BuildAll's output, followed by NewWeapons. An entry here and one in
-        /// NewWeapons with the same Key are both kept, because only Keys found in NewWeapons8 are
+        /// NewWeapons with the same Key are both kept, because only Keys found in WeaponOverrides are
         /// filtered out. Order inside each array is preserved through the merge.
         /// </summary>
         public static readonly WeaponDef[] Weapons = new WeaponDef[0];
@@ -600,27 +600,27 @@ namespace EltaTia
         /// </summary>
         private static WeaponDef[] _all;
         /// <summary>
-        /// Merges the three weapon arrays with NewWeapons8 overriding by Key. Take Weapons =
-        /// [A(k1), B(k2)], NewWeapons = [C(k3), E(k1)] and NewWeapons8 = [D(k2)]. The result is [A,
-        /// C, E, D]. B is dropped because k2 is in NewWeapons8, and D goes at the end, not at B's
-        /// old position. A and E both survive even though they share k1, because only NewWeapons8's
+        /// Merges the three weapon arrays with WeaponOverrides overriding by Key. Take Weapons =
+        /// [A(k1), B(k2)], NewWeapons = [C(k3), E(k1)] and WeaponOverrides = [D(k2)]. The result is [A,
+        /// C, E, D]. B is dropped because k2 is in WeaponOverrides, and D goes at the end, not at B's
+        /// old position. A and E both survive even though they share k1, because only WeaponOverrides'
         /// keys act as a filter. With all three arrays empty, the result is an empty array.
         /// </summary>
         private static WeaponDef[] BuildAll()
         {
             // Collects the override Keys into a HashSet, so the filter on the next line checks
-            // each weapon in constant expected time instead of rescanning NewWeapons8 for every
+            // each weapon in constant expected time instead of rescanning WeaponOverrides for every
             // one. It uses the default string comparer, so keys must match exactly and
-            // case-sensitively: "Axe" in NewWeapons8 does not hide "axe" elsewhere. If NewWeapons8
+            // case-sensitively: "Axe" in WeaponOverrides does not hide "axe" elsewhere. If WeaponOverrides
             // itself repeats a Key, the set holds it once, but both entries are still appended by
             // the next line.
-            var keys8 = new HashSet<string>(NewWeapons8.Select(w => w.Key));
+            var overrideKeys = new HashSet<string>(WeaponOverrides.Select(w => w.Key));
             // Deferred LINQ steps run in this order: Weapons, then NewWeapons, then dropping any
-            // element whose Key is in keys8, then appending all of NewWeapons8. ToArray runs the
+            // element whose Key is in overrideKeys, then appending all of WeaponOverrides. ToArray runs the
             // whole chain once and produces a new array, which the caller caches. Because the
-            // Where sits before the final Concat, NewWeapons8's own entries are never filtered
-            // against keys8. Without that placement they would be removed by their own keys.
-            return Weapons.Concat(NewWeapons).Where(w => !keys8.Contains(w.Key)).Concat(NewWeapons8).ToArray();
+            // Where sits before the final Concat, WeaponOverrides' own entries are never filtered
+            // against overrideKeys. Without that placement they would be removed by their own keys.
+            return Weapons.Concat(NewWeapons).Where(w => !overrideKeys.Contains(w.Key)).Concat(WeaponOverrides).ToArray();
         }
 
         // ===================== STATION MAP =====================

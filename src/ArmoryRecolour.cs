@@ -5,8 +5,8 @@
  * per pixel. Load reads the source pixels once per key. Make maps each part id to the material at
  * that position in the caller's list, shades it with that material's Pal recipe, and hands the
  * pixels to Tex for upload. Finished texture sets are cached by key plus material list, and
- * before the weapons are added ApplyOverrides runs ApplyJob12, which rewrites entries of the
- * VariantMats arrays by part name and records the outcome in Job12Log.
+ * before the weapons are added ApplyOverrides runs ApplyPartFixes, which rewrites entries of the
+ * VariantMats arrays by part name and records the outcome in PartFixLog.
  */
 using System;
 using System.Collections.Generic;
@@ -252,12 +252,12 @@ namespace EltaTia
         /// <summary>
         /// Counts only array entries that Set actually changed to a different material.
         /// </summary>
-        internal static int Job12Changed;
+        internal static int PartFixCount;
         /// <summary>
         /// Collects per-variant notes, a final summary line and any exception message from
         /// ApplyOverrides.
         /// </summary>
-        internal static readonly List<string> Job12Log = new List<string>();
+        internal static readonly List<string> PartFixLog = new List<string>();
 
         /// <summary>
         /// Maps the tier suffix of a variant id to the hide material used for hoe lashings and
@@ -277,13 +277,13 @@ namespace EltaTia
         {
             try
             {
-                ApplyJob12();
+                ApplyPartFixes();
             }
             catch (Exception ex)
             {
                 // The exception is recorded instead of rethrown, so the items are still added
                 // without the overrides.
-                Job12Log.Add("job 12 overrides failed: " + ex.Message);
+                PartFixLog.Add("job 12 overrides failed: " + ex.Message);
             }
         }
 
@@ -302,10 +302,10 @@ namespace EltaTia
             return best;
         }
 
-        /// <summary>Job 12: named part-material fixes on top of the mask data. Edges follow
+        /// <summary>Named part-material fixes on top of the mask data. Edges follow
         /// the blade (else the head); hoe lashings and spear wraps take the tier's hide; named
         /// rings follow the spikes; great axe tips and spikes follow the head.</summary>
-        private static void ApplyJob12()
+        private static void ApplyPartFixes()
         {
             // Set writes into the same arrays stored in VariantMats, so changes are visible to
             // every later lookup through the dictionary.
@@ -338,13 +338,13 @@ namespace EltaTia
                 {
                     if (TierHide.TryGetValue(tier, out var h))
                     { Set(n, m, IX("lashing", ref a), h); }
-                    else Job12Log.Add(n + ": no tier hide for '" + tier + "', lashing left");
+                    else PartFixLog.Add(n + ": no tier hide for '" + tier + "', lashing left");
                 }
                 else if (key == "NAS_Stone_spear")
                 {
                     if (TierHide.TryGetValue(tier, out var h))
                     { Set(n, m, IX("wrap", ref a), h); }
-                    else Job12Log.Add(n + ": no tier hide for '" + tier + "', wrap left");
+                    else PartFixLog.Add(n + ": no tier hide for '" + tier + "', wrap left");
                 }
                 else if (key == "HODA_Weapon_09")
                 { Set(n, m, IX("rings", ref a), m[IX("spikes", ref a)]); }
@@ -363,9 +363,9 @@ namespace EltaTia
             if (MaskParts.TryGetValue("NAS_Wand_1", out var wand) && wand.Length > 1 && wand[1] == "wrap")
             { wand[1] = "haft"; }
 
-            // The summary is added whether or not anything changed, so Job12Log always ends with
+            // The summary is added whether or not anything changed, so PartFixLog always ends with
             // the total.
-            Job12Log.Add($"job 12 material fixes: {Job12Changed} part materials changed");
+            PartFixLog.Add($"job 12 material fixes: {PartFixCount} part materials changed");
         }
 
         /// <summary>
@@ -376,16 +376,16 @@ namespace EltaTia
         private struct AC { public string[] parts; }
         /// <summary>
         /// Writes one material into a variant's list by index and counts the change in
-        /// Job12Changed.
+        /// PartFixCount.
         /// </summary>
         private static void Set(string id, string[] mats, int i, string mat)
         {
             // Out-of-range indices, including -1 from IX, are ignored rather than thrown.
             if (i < 0 || i >= mats.Length) return;
-            // Writing the same material again is skipped, so Job12Changed counts real changes
+            // Writing the same material again is skipped, so PartFixCount counts real changes
             // only.
             if (mats[i] == mat) return;
-            mats[i] = mat; Job12Changed++;
+            mats[i] = mat; PartFixCount++;
         }
     }
 }

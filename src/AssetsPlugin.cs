@@ -232,7 +232,7 @@ namespace EltaTia
             // twice.
             PrefabManager.OnVanillaPrefabsAvailable -= AddAll;
             ArmoryRecolour.ApplyOverrides();
-            foreach (var l in ArmoryRecolour.Job12Log) Log.LogInfo(l);
+            foreach (var l in ArmoryRecolour.PartFixLog) Log.LogInfo(l);
             // Counters count only items whose Add method returned true; skipped and failed items
             // are not counted.
             int bars = 0, ok = 0, gems = 0;
@@ -433,11 +433,11 @@ namespace EltaTia
             string texPrefix = w.Key + "_" + v.Id + "_";
             // A variant uses the runtime recolour path when it has a recolour entry and its weapon
             // ships a key texture; then its own albedo file is not required.
-            bool job12 = ArmoryRecolour.VariantMats.ContainsKey(id) && AssetFiles.Exists(w.Key + "_key.png");
+            bool recoloured = ArmoryRecolour.VariantMats.ContainsKey(id) && AssetFiles.Exists(w.Key + "_key.png");
             // The model .obj is always required; the variant albedo is required only outside the
             // recolour path.
             if (!AssetFiles.Exists(w.Key + ".obj") ||
-                (!job12 && !AssetFiles.Exists(texPrefix + "albedo.png")))
+                (!recoloured && !AssetFiles.Exists(texPrefix + "albedo.png")))
             {
                 Log.LogWarning($"{id}: assets missing in {_assets}, skipped");
                 return false;

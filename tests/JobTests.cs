@@ -1,4 +1,4 @@
-// One test a job (../shared/PLAN.md), each through the plug-in as the start loads it.
+// One test a job, each through the plug-in as the start loads it.
 using System.IO;
 using System.Linq;
 using BepInEx;
@@ -22,7 +22,7 @@ public class JobTests
     static Recipe RecipeOf(string name) => ItemManager.Instance.Recipes.Single(r => r.Recipe.name == name).Recipe;
 
     [Fact]
-    public void Job1_LoadWritesConfigPatchesAndRegisters()
+    public void LoadWritesConfigPatchesAndRegisters()
     {
         string cfg = File.ReadAllText(Path.Combine(Paths.ConfigPath, AssetsPlugin.Guid + ".cfg"));
         foreach (var section in new[] { "Look", "World", "UI", "Physics", "Gold", "Armor" })
@@ -35,9 +35,9 @@ public class JobTests
     }
 
     [Fact]
-    public void Job2_FallbackMigrationAndOldDllWarning()
+    public void FallbackMigrationAndOldDllWarning()
     {
-        string game = Path.Combine(Game.Dir, "job2"), plugins = Paths.PluginPath, config = Paths.ConfigPath;
+        string game = Path.Combine(Game.Dir, "legacy"), plugins = Paths.PluginPath, config = Paths.ConfigPath;
         try
         {
             Paths.PluginPath = Path.Combine(game, "plugins");
@@ -59,7 +59,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job3_LegacyIdPluginLoadsAfterTheMainPlugin()
+    public void LegacyIdPluginLoadsAfterTheMainPlugin()
     {
         Assert.NotNull(Chainloader.PluginInfos[AssetsPlugin.LegacyGuid].Instance);
         string log = Game.Log;
@@ -67,7 +67,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_AlloyBarsAreTintedBronzeWithRecipes()
+    public void AlloyBarsAreTintedBronzeWithRecipes()
     {
         var brass = Item("GA_Bar_Brass");
         Assert.Equal("Bronze", brass.Ci.BasePrefabName);
@@ -82,7 +82,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_GemsFromTheirModelsWithCreatureDrops()
+    public void GemsFromTheirModelsWithCreatureDrops()
     {
         Assert.Equal(10, ArmoryData.Gems.Count(g => AssetsPlugin.AddedIds.Contains(g.Item)));
         var gem = Item("GA_Gem_Isstein");
@@ -95,7 +95,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_GoldItemsSmeltingAndCoinRecipes()
+    public void GoldItemsSmeltingAndCoinRecipes()
     {
         Assert.False(Item("GA_GoldOre").Shared.m_teleportable);
         Assert.Equal(0.5f, Item("GA_GoldNugget").Ci.ItemPrefab.transform.GetChild(0).localScale.x);
@@ -107,7 +107,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job7_NuggetsInVanillaVeinsAndGoldVeins()
+    public void NuggetsInVanillaVeinsAndGoldVeins()
     {
         var drops = Game.Prefab<MineRock5>("MineRock_Tin").m_dropItems.m_drops;
         var nugget = drops.Single(d => d.m_item.name == "GA_GoldNugget");
@@ -120,7 +120,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job8_WeaponVariantFromModelTextureStatsAndSize()
+    public void WeaponVariantFromModelTextureStatsAndSize()
     {
         var (_, _, id) = Game.Weapon;
         var item = Item(id);
@@ -136,7 +136,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job9_ArmourSetsRecolouredWithSetEffects()
+    public void ArmourSetsRecolouredWithSetEffects()
     {
         Assert.Contains("added 87 armour pieces in 26 sets", Game.Log);
         var chest = Item("GA_Armor_Serpent_Chest");
@@ -151,7 +151,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_ListPrintsEveryAddedIdThenTheCount()
+    public void ListPrintsEveryAddedIdThenTheCount()
     {
         string output = Game.Run("ga_list");
         var lines = output.Trim().Split('\n').Select(l => l.Trim()).ToArray();
@@ -160,7 +160,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_FitSetsTheClassAndReappliesToLiveModels()
+    public void FitSetsTheClassAndReappliesToLiveModels()
     {
         var (_, _, id) = Game.Weapon;
         string output = Game.Run("ga_fit sword 0 90 0 1.5");
@@ -173,7 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_CraftingPanelHasSixSlots()
+    public void CraftingPanelHasSixSlots()
     {
         string output = Game.Run("craft GA_Armor_Serpent_Helmet");
         Assert.Equal(6, output.Split('\n').Count(l => l.StartsWith("slot ")));
@@ -182,7 +182,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_AttackSpeedFollowsSize()
+    public void AttackSpeedFollowsSize()
     {
         var (_, _, id) = Game.Weapon;
         var weapon = Item(id).Ci.ItemDrop.m_itemData;
@@ -203,7 +203,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_AssetsFromLooseFiles()
+    public void AssetsFromLooseFiles()
     {
         int files = AssetFiles.FromFiles;
         var mesh = AssetFiles.LoadMesh("gem_eldstein.obj");
