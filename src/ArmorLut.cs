@@ -83,7 +83,7 @@ internal static class ArmorLut
             l.LabelW = m.width; l.LabelH = m.height;
             // Out-of-range labels are clamped to the last table so Apply never indexes past the
             // list.
-            l.Labels = px.Select(p => (byte)Math.Min((int)p.r, l.Tables.Count - 1)).ToArray();
+            l.Labels = px.Select(p => (byte)Math.Min(p.r, l.Tables.Count - 1)).ToArray();
             Object.Destroy(m);
             // which table drives the icon
             var votes = new int[l.Tables.Count]; foreach (var t in l.Labels) votes[t]++;

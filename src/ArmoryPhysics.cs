@@ -105,10 +105,10 @@ namespace EltaTia
             {
                 // For example, with a multiplier of 1 and massRatio 0.891, 1 / sqrt(0.891) ≈
                 // 1.059, which lies inside the default bounds.
-                float s5 = Mathf.Clamp(SpeedMul.Value / Mathf.Sqrt(massRatio), SpeedMin.Value, SpeedMax.Value);
+                float speed = Mathf.Clamp(SpeedMul.Value / Mathf.Sqrt(massRatio), SpeedMin.Value, SpeedMax.Value);
                 // Factors within 1% of 1 are not stored, so the patches treat the weapon as normal
                 // speed.
-                if (Mathf.Abs(s5 - 1) > 0.01f) SpeedById[id] = s5;
+                if (Mathf.Abs(speed - 1) > 0.01f) SpeedById[id] = speed;
             }
         }
 

@@ -316,20 +316,20 @@ namespace EltaTia
                 string key = KeyOf(n);
                 // Variants whose id matches no mask key are left untouched.
                 if (key == null) continue;
-                var a = new AC { parts = MaskParts[key] };
+                var a = new PartList { Parts = MaskParts[key] };
                 // Everything after the matched prefix is the tier, e.g.
                 // "GA_NAS_Stone_spear_bronze" gives "bronze", which TierHide maps to "deerhide".
                 string tier = n.Substring(("GA_" + key + "_").Length);
 
-                // IX returns -1 when a part name is absent, and Set ignores negative indices, so
+                // PartIndex returns -1 when a part name is absent, and Set ignores negative indices, so
                 // missing parts become no-ops.
-                int ED = IX("edge", ref a);
-                if (ED >= 0)
+                int edge = PartIndex("edge", ref a);
+                if (edge >= 0)
                 {
                     // The edge copies the blade's material, or the head's when there is no blade
                     // part.
-                    int bl = IX("blade", ref a); if (bl < 0) bl = IX("head", ref a);
-                    if (bl >= 0) Set(n, m, ED, m[bl]);     // else retain
+                    int blade = PartIndex("blade", ref a); if (blade < 0) blade = PartIndex("head", ref a);
+                    if (blade >= 0) Set(n, m, edge, m[blade]);     // else retain
                 }
 
                 // Only these four exact keys get part-specific fixes; the edge rule above applies
@@ -337,24 +337,24 @@ namespace EltaTia
                 if (key == "NAS_Primitive_hoe")
                 {
                     if (TierHide.TryGetValue(tier, out var h))
-                    { Set(n, m, IX("lashing", ref a), h); }
+                    { Set(n, m, PartIndex("lashing", ref a), h); }
                     else PartFixLog.Add(n + ": no tier hide for '" + tier + "', lashing left");
                 }
                 else if (key == "NAS_Stone_spear")
                 {
                     if (TierHide.TryGetValue(tier, out var h))
-                    { Set(n, m, IX("wrap", ref a), h); }
+                    { Set(n, m, PartIndex("wrap", ref a), h); }
                     else PartFixLog.Add(n + ": no tier hide for '" + tier + "', wrap left");
                 }
                 else if (key == "HODA_Weapon_09")
-                { Set(n, m, IX("rings", ref a), m[IX("spikes", ref a)]); }
+                { Set(n, m, PartIndex("rings", ref a), m[PartIndex("spikes", ref a)]); }
                 else if (key == "GreatAxe")
                 {
                     // The head material is read once before either write, so tips and spikes both
                     // receive the head's value.
-                    string h = m[IX("head", ref a)];
-                    Set(n, m, IX("tips", ref a), h);
-                    Set(n, m, IX("spikes", ref a), h);
+                    string h = m[PartIndex("head", ref a)];
+                    Set(n, m, PartIndex("tips", ref a), h);
+                    Set(n, m, PartIndex("spikes", ref a), h);
                 }
             }
 
@@ -372,15 +372,15 @@ namespace EltaTia
         /// Returns the position of the part name in the mask's part list, i.e. mask id minus one,
         /// or -1 when absent.
         /// </summary>
-        private static int IX(string p, ref AC a) { return Array.IndexOf(a.parts, p); }
-        private struct AC { public string[] parts; }
+        private static int PartIndex(string p, ref PartList a) { return Array.IndexOf(a.Parts, p); }
+        private struct PartList { public string[] Parts; }
         /// <summary>
         /// Writes one material into a variant's list by index and counts the change in
         /// PartFixCount.
         /// </summary>
         private static void Set(string id, string[] mats, int i, string mat)
         {
-            // Out-of-range indices, including -1 from IX, are ignored rather than thrown.
+            // Out-of-range indices, including -1 from PartIndex, are ignored rather than thrown.
             if (i < 0 || i >= mats.Length) return;
             // Writing the same material again is skipped, so PartFixCount counts real changes
             // only.

@@ -304,9 +304,9 @@ namespace EltaTia
                 new SmelterConversionConfig { Station = "smelter", FromItem = "GA_GoldOre", ToItem = "GA_GoldBar" }));
             // The three Forge recipes use the configured amounts, e.g. with the defaults one bar
             // gives 25 coins, one nugget gives 5, and 5 nuggets make one bar.
-            am("Recipe_GA_CoinsFromBar", "Coins", _coinsPerBar.Value, ("GA_GoldBar", 1));
-            am("Recipe_GA_CoinsFromNugget", "Coins", _coinsPerNugget.Value, ("GA_GoldNugget", 1));
-            am("Recipe_GA_GoldBarFromNuggets", "GA_GoldBar", 1, ("GA_GoldNugget", _nuggetsPerBar.Value));
+            AddForgeRecipe("Recipe_GA_CoinsFromBar", "Coins", _coinsPerBar.Value, ("GA_GoldBar", 1));
+            AddForgeRecipe("Recipe_GA_CoinsFromNugget", "Coins", _coinsPerNugget.Value, ("GA_GoldNugget", 1));
+            AddForgeRecipe("Recipe_GA_GoldBarFromNuggets", "GA_GoldBar", 1, ("GA_GoldNugget", _nuggetsPerBar.Value));
             Log.LogInfo($"EltaTia, gold: items + smelter + coin recipes added (bar -> {_coinsPerBar.Value} coins, nugget -> {_coinsPerNugget.Value})");
         }
 
@@ -400,7 +400,7 @@ namespace EltaTia
             // register after the recipe that needs them.
             if (name.StartsWith("GA_")) return true;   // our own items register after this check
             // Unity's bool conversion of the prefab: false when no vanilla prefab has this name.
-            return (bool)PrefabManager.Instance.GetPrefab(name);
+            return PrefabManager.Instance.GetPrefab(name);
         }
 
         RequirementConfig[] Requirements(string id, Variant v)
@@ -462,8 +462,7 @@ namespace EltaTia
             {
                 // The class fit scale goes into the physics step, so a model drawn larger also
                 // counts as larger there.
-                float mul = FitScale[w.Class].Value;
-                ArmoryPhysics.Apply(id, w.Key, v.StatSource, v.Primary, ci.ItemDrop.m_itemData.m_shared, mul);
+                ArmoryPhysics.Apply(id, w.Key, v.StatSource, v.Primary, ci.ItemDrop.m_itemData.m_shared, FitScale[w.Class].Value);
             }
             catch (Exception e) { Log.LogWarning($"{id}: physics skipped: {e.Message}"); }
             ItemManager.Instance.AddItem(ci);
@@ -555,8 +554,8 @@ namespace EltaTia
         {
             if (key != null && id != null && ArmoryRecolour.VariantMats.TryGetValue(id, out var mats)
                 && ArmoryRecolour.Make(_assets, key, mats, _pointFilter.Value, _compress.Value,
-                                       out var lut, out var cloth, out var em))
-                return Finish(template, prefix, lut, LoadTexture(key + "_normal.png", true), cloth, em);
+                                       out var alb, out var met, out var em))
+                return Finish(template, prefix, alb, LoadTexture(key + "_normal.png", true), met, em);
             return Finish(template, prefix, LoadTexture(prefix + "albedo.png", false),
                 LoadTexture(prefix + "normal.png", true), LoadTexture(prefix + "metal.png", true),
                 AssetFiles.Exists(prefix + "emission.png") ? LoadTexture(prefix + "emission.png", false) : null);
@@ -907,7 +906,7 @@ namespace EltaTia
         /// Registers a Forge recipe at level 1; each requirement tuple becomes a slot with no
         /// per-level cost.
         /// </summary>
-        internal static void am(string name, string item, int amount, params (string Item, int Amount)[] req)
+        internal static void AddForgeRecipe(string name, string item, int amount, params (string Item, int Amount)[] req)
         {
             ItemManager.Instance.AddRecipe(new CustomRecipe(new RecipeConfig
             {

@@ -208,7 +208,7 @@ namespace EltaTia
                 Vector3 last = _homePos[_vanillaCount - 1];
                 // Cells shrink so that want cells fill the width of the vanilla count: 4 vanilla
                 // and 6 wanted gives 3/5 = 0.6; 5 wanted gives 0.75.
-                float sc = (float)(_vanillaCount - 1) / (float)(want - 1);   // narrower cells
+                float sc = (float)(_vanillaCount - 1) / (want - 1);   // narrower cells
 
                 // If the vanilla slots share one position there is no span to spread the
                 // slots over: turn the extra slots off and leave the vanilla ones alone.
@@ -471,7 +471,7 @@ namespace EltaTia
                 FromBundle++;
                 // The bundled asset is already decoded; just spare a PNG round-trip.
                 // Blit into a RenderTexture so any source colour format converts.
-                RenderTexture prev = RenderTexture.GetTemporary(
+                RenderTexture target = RenderTexture.GetTemporary(
                     bundled.width, bundled.height, 0,
                     RenderTextureFormat.ARGB32,
                     tex.isDataSRGB ? RenderTextureReadWrite.sRGB : RenderTextureReadWrite.Linear);
@@ -480,8 +480,8 @@ namespace EltaTia
                 RenderTexture active = RenderTexture.active;
                 try
                 {
-                    Graphics.Blit(bundled, prev);
-                    RenderTexture.active = prev;
+                    Graphics.Blit(bundled, target);
+                    RenderTexture.active = target;
                     // The destination takes the bundled size and RGBA32, and keeps mipmaps only if
                     // it already had more than one level.
                     tex.Reinitialize(bundled.width, bundled.height,
@@ -494,7 +494,7 @@ namespace EltaTia
                 finally
                 {
                     RenderTexture.active = active;
-                    RenderTexture.ReleaseTemporary(prev);
+                    RenderTexture.ReleaseTemporary(target);
                 }
                 return true;
             }
@@ -518,11 +518,11 @@ namespace EltaTia
                 // Assembly-qualified, so Type.GetType finds it in the module.
                 var icClass = Type.GetType(
                     "UnityEngine.ImageConversion, UnityEngine.ImageConversionModule");
-                var iCT = icClass?.GetMethod("LoadImage",
+                var method = icClass?.GetMethod("LoadImage",
                     new Type[] { typeof(Texture2D), typeof(byte[]), typeof(bool) });
-                if (iCT == null)
+                if (method == null)
                     throw new MissingMethodException("ImageConversion.LoadImage");
-                _loadImage = iCT;
+                _loadImage = method;
             }
             // The false argument keeps the texture readable; a failure inside LoadImage comes back
             // wrapped in TargetInvocationException.
